@@ -1,0 +1,118 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Timers;
+
+namespace UpgraderPlus
+{
+    /// <summary>
+    /// Reachability probe: opens a TCP connection to PORT_NUMBER, reports the outcome to the
+    /// terminal, then closes it.
+    /// </summary>
+    public class ConnectionTest : CommandSender
+    {
+        const int PORT_NUMBER = 1827;
+        const int CONNECTION_TIMEOUT = 3000;
+        public System.Timers.Timer tmrConneTest;
+
+        public ConnectionTest(string host, TerminalPlatform term)
+        {
+            port = PORT_NUMBER;
+            hostName = host;
+            terminal = term;
+
+            sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            tmrConneTest = new System.Timers.Timer();
+            tmrConneTest.AutoReset = false;
+            tmrConneTest.Interval = CONNECTION_TIMEOUT;
+            tmrConneTest.Elapsed += new System.Timers.ElapsedEventHandler(HandleConnectionTimeout);
+        }
+
+        public override void Send(byte[] data, int data_len)
+        {
+            throw new NotSupportedException();
+        }
+        protected override void Receive()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Initiate connection with the device
+        /// </summary>
+        public void Connect()
+        {
+            try
+            {
+                // IsConnected reads sock.Connected, so it would throw on a null sock; the null
+                // test must come first.
+                if ((this.sock == null) || (this.IsConnected() == false))
+                {
+                    this.sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    // Timer starts before BeginConnect so a connect that never completes still
+                    // ends in HandleConnectionTimeout.
+                    this.tmrConneTest.Start();
+                    // IPAddress.Parse throws for host names, so hostName must be a literal IPv4
+                    // address.
+                    this.sock.BeginConnect(new IPEndPoint(IPAddress.Parse(this.hostName), this.port), new AsyncCallback(this.ConnectCallback), this.sock);
+                }
+            }
+            catch (System.Exception exception)
+            {
+                this.tmrConneTest.Stop();
+                this.HandleConnectionError(exception.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Disconnect the test socket
+        /// </summary>
+        public void Disconnect()
+        {
+            tmrConneTest.Stop();
+            sock.Close();
+        }
+
+        private void ConnectCallback(IAsyncResult ar)
+        {
+            try
+            {
+                ((Socket)ar.AsyncState).EndConnect(ar);
+                tmrConneTest.Stop();
+                this.HandleConnectionEstablished();
+            }
+            catch (Exception e)
+            {
+                HandleConnectionError(e.ToString());
+            }
+        }
+
+        private void HandleConnectionError(string msg)
+        {
+            CommunicationObject arg = new CommunicationObject();
+            tmrConneTest.Stop();
+            arg.errMsg = msg;
+            terminal.HandleCommunicationError(arg, CommunicationType.TEST);
+        }
+
+        private void HandleConnectionTimeout(Object sender, EventArgs e)
+        {
+            tmrConneTest.Stop();
+            // Closing the socket makes the pending BeginConnect complete with an error, so
+            // ConnectCallback may also report an error after this timeout.
+            Disconnect();
+            terminal.HandleConnectionTimeout(CommunicationType.TEST);
+        }
+
+        private void HandleConnectionEstablished()
+        {
+            tmrConneTest.Stop();
+
+            //Close connection since it will be reused
+            //Considering slow cellular connection
+            Disconnect();
+            terminal.HandleConnectionEstablished(CommunicationType.TEST);
+        }
+    }
+}

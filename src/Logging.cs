@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+
+namespace UpgraderPlus
+{
+    /// <summary>
+    /// Process-wide log to one timestamped file per run; not synchronized, yet senders call it from
+    /// worker and timer threads.
+    /// </summary>
+    public static class Logging
+    {
+        private static FileStream mylogFD;
+
+        private static int logEventCount;
+        private static EnumLogLevel maxLevel;
+
+        public static void InitializeLogging(string strLocalAppDataLocation,
+            string title, EnumLogLevel maxLogLevel)
+        {
+            logEventCount = 0;
+
+            // Path is joined with no separator, so strLocalAppDataLocation must already end with a
+            // backslash.
+            string tmp = strLocalAppDataLocation + "logs";
+
+            maxLevel = maxLogLevel;
+
+            Directory.CreateDirectory(tmp);
+
+            if (tmp[tmp.Length - 1] != '\\')
+                tmp = tmp + "\\";
+
+            string tmp1 = tmp + LogfsCreateFileName();
+            // FileShare.None keeps the file locked for the whole run; a second instance started in
+            // the same second cannot open it.
+            mylogFD = File.Open(tmp1, FileMode.Append, FileAccess.Write, FileShare.None);
+
+            // File.Open has just created the file, so this always holds and the header is always
+            // written.
+            if (File.Exists(tmp1))
+            {
+                LogWriteHeader(title);
+            }
+        }
+
+        public static void LogMessage(EnumLogLevel enmLevel, string msg)
+        {
+            // Counter grows even for filtered messages, so after about 10000 calls of any level
+            // nothing more is logged.
+            if ((logEventCount++ > 10000) || (enmLevel > maxLevel))
+                return;
+
+            LogWriteFormatted(enmLevel, msg);
+        }
+
+        public static void LogCloseFile()
+        {
+            mylogFD.Close();
+        }
+
+        private static string LogfsCreateFileName()
+        {
+            // "hh" is a 12-hour clock with no AM/PM, so runs twelve hours apart in the same second
+            // would share a name.
+            return DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss") + "_Upgrader.txt";
+        }
+
+        public static void LogWriteHeader(string platformName)
+        {
+            string date = DateTime.Now.ToString("yyyy-MM-dd");
+            string time = DateTime.Now.ToString("hh-mm-ss");
+
+            string tmp = platformName + ". Date: " + date + " Time: " + time;
+
+            LogWriteLn(" ");
+            LogWriteLn("**************************************************************************");
+            LogWriteLn(tmp);
+            LogWriteLn("**************************************************************************");
+            LogWriteLn(" ");
+        }
+
+        public static void LogWriteFooter()
+        {
+            string date = DateTime.Now.ToString("yyyy-MM-dd");
+            string time = DateTime.Now.ToString("dd_hh-mm-ss");
+
+            LogWriteLn(" ");
+            LogWriteLn("**************************************************************************");
+            LogWriteLn("Close           Date: " + date + " Time: " + time);
+            LogWriteLn("**************************************************************************");
+            LogWriteLn(" ");
+        }
+
+        private static void LogWriteLn(string msg)
+        {
+            try
+            {
+                msg = msg + "\r\n";
+                // new UTF8Encoding(true) only enables the BOM for GetPreamble; GetBytes writes no
+                // BOM.
+                byte[] toFile = (new UTF8Encoding(true)).GetBytes(msg);
+
+                mylogFD.Write(toFile, 0, toFile.Length);
+                mylogFD.Flush();
+            }
+            catch (Exception ex)
+            {
+                // A write failure shows a message box on whichever thread logged.
+                MessageBox.Show(
+                    string.Format("{0}\r\n Error Message:{1}",
+                    "Error writing to log file ", ex.ToString())
+                    );
+            }
+        }
+
+        private static void LogWriteFormatted(EnumLogLevel enmLevel, string msg)
+        {
+            //not a string formatting...
+            string time = DateTime.Now.ToString("hh-mm-ss");
+            LogWriteLn("[" + time + ",L" + enmLevel + "] " + msg);
+        }
+    }
+}
