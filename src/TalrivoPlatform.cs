@@ -23,7 +23,7 @@ namespace UpgraderPlus
         public const string TERMINAL_TITLE = "Talrivo IP+ Upgrader";
         public const string TERMINAL_PLATFORM_NAME = "Talrivo IP+ Upgrader";
         public const string TERMINAL_BUILD_DATE = "08/08/2018";
-        public const string TERMINAL_DEFAULT_IP = "192.168.128.100";
+        public static readonly string TERMINAL_DEFAULT_IP = Properties.Settings.Default.TerminalIP;
         public const string TERMINAL_LOGO_NAME = "ip_plus_logo.jpg";
         public const string BINARY_PREFIX = "thip2_";
         public const string BINARY_PATTERN = BINARY_PREFIX + "*.bin";
@@ -2291,7 +2291,7 @@ namespace UpgraderPlus
             {
                 blnFactoryUpgradeMode = false;
                 blnPicBinaryAvailable = false;
-                currStateUI.SetBoxContent(BoxNumber.BOX3, BoxsContent.NEW_VERSION, UNAVAILABLE);
+                currStateUI.SetBoxContent(BoxNumber.BOX2, BoxsContent.NEW_VERSION, UNAVAILABLE);
                 UI_DisablePICFunctionality(false);
             }
             else

@@ -46,9 +46,9 @@ namespace UpgraderPlus
         public TerminalPlatform()
         {
             string processPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            // The home directory is the executing assembly's folder, cut at the last backslash. A
-            // path with no backslash would make Substring throw.
-            int position = processPath.LastIndexOf('\\');
+            // The home directory is the executing assembly's folder, cut at the last directory
+            // separator ('\\' on Windows, '/' under Mono on Linux).
+            int position = processPath.LastIndexOf(Path.DirectorySeparatorChar);
             strHomeDirectory = processPath.Substring(0, position);
 
             strLocalAppDataLocation = Application.LocalUserAppDataPath;

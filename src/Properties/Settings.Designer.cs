@@ -20,5 +20,14 @@ namespace UpgraderPlus.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.128.100")]
+        public string TerminalIP {
+            get {
+                return ((string)(this["TerminalIP"]));
+            }
+        }
     }
 }
