@@ -148,8 +148,10 @@ namespace UpgraderPlus
             }
 
             btnUpgrade.Enabled = btnRestore.Enabled = state.ControlsEnabled;
-            menuGetVersion.Enabled = menuConfigureModem.Enabled = state.ControlsEnabled;
-            menuResetTerminal.Enabled = state.ResetEnabled;
+            // Every failure ends in EnableReset, and the platform's messages then send the user to
+            // these Tools items; an empty address can always be corrected.
+            menuGetVersion.Enabled = menuResetTerminal.Enabled = state.ResetEnabled;
+            menuConfigureModem.Enabled = state.ResetEnabled || state.IPAddress == string.Empty;
 
             progressBar.Visible = state.ProgressBarVisible;
             progressBar.Value = Math.Max(progressBar.Minimum, Math.Min(progressBar.Maximum, state.ProgressValue));

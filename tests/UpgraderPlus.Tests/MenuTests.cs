@@ -19,7 +19,7 @@ namespace UpgraderPlus.Tests
                 h.StopTerminal();
                 h.StartTerminal("--pic 1.0.4.7");
 
-                h.Platform.HandleGetVersionMenuClicked();
+                h.Click(h.Menu("Get Software Version").PerformClick);
 
                 h.WaitFor(() => h.Shown("PIC", BoxsContent.CURRENT_VERSION) == "1.0.4.7", 20, "the fetched PIC version");
                 Assert.Equal("1.2.3.4", h.Shown("Software", BoxsContent.CURRENT_VERSION));
@@ -37,7 +37,7 @@ namespace UpgraderPlus.Tests
                 h.StopTerminal();
                 h.StartTerminal("--host 127.0.0.2 --pic 1.0.4.2");
 
-                Assert.Equal("127.0.0.1", EnterAddress(h, "127.0.0.2"));
+                Assert.Equal("127.0.0.1", h.EnterAddress("127.0.0.2"));
 
                 h.WaitFor(() => h.Shown("PIC", BoxsContent.CURRENT_VERSION) == "1.0.4.2", 20, "the versions from the new address");
                 Assert.Equal("1.2.3.4", h.Shown("Software", BoxsContent.CURRENT_VERSION));
@@ -52,9 +52,16 @@ namespace UpgraderPlus.Tests
             {
                 h.StartConnected();
 
-                EnterAddress(h, "");
+                h.EnterAddress("");
 
                 h.Answer("Please enter terminal's IP address.", DialogResult.OK);
+                // The fetch without an address greyed every control out before its message.
+                h.WaitFor(() => h.Shown("Software", BoxsContent.CURRENT_VERSION) == "UNKNOWN", 5, "the controls greyed out");
+
+                // The address can be entered again from the menu.
+                Assert.Equal("", h.EnterAddress("127.0.0.1"));
+                h.WaitForIdle();
+                Assert.Equal("1.2.3.4", h.Shown("Software", BoxsContent.CURRENT_VERSION));
             }
         }
 
@@ -65,10 +72,12 @@ namespace UpgraderPlus.Tests
             {
                 h.StartConnected();
 
-                h.Platform.HandleResetTerminalMenuClicked();
+                h.Click(h.Menu("Reset Terminal").PerformClick);
 
                 h.WaitFor(() => h.TerminalOutput.Contains("restarting"), 10, "the terminal's restart");
-                Assert.Equal("UNKNOWN", h.Platform.GetUIState().GetBoxContents(BoxNumber.BOX1, BoxsContent.CURRENT_VERSION));
+                // The window redraws every 200 ms: the old version may still be on screen.
+                h.WaitFor(() => h.Shown("Software", BoxsContent.CURRENT_VERSION) == "UNKNOWN", 5, "the reset on screen");
+                // The platform waits 26 s for the terminal to restart before it fetches again.
                 h.WaitFor(() => h.Shown("Software", BoxsContent.CURRENT_VERSION) == "1.2.3.4", 45, "the versions after the reset");
                 h.WaitForIdle();
             }
@@ -89,24 +98,6 @@ namespace UpgraderPlus.Tests
                 Assert.Contains("Software version: 1.2.3.5, " + date, about);
                 Assert.Contains("Tool version: 1.0.0.0", about);
             }
-        }
-
-        /// <summary>
-        /// Tools > Configure Modem Interface: enters the address and clicks OK; returns the address
-        /// the dialog showed.
-        /// </summary>
-        private static string EnterAddress(Harness h, string address)
-        {
-            h.Click(h.Menu("Configure Modem Interface").PerformClick);
-            UpdateIPForm dialog = null;
-            h.WaitFor(() => (dialog = Application.OpenForms.OfType<UpdateIPForm>().FirstOrDefault()) != null, 10, "the address dialog");
-            return (string)dialog.Invoke((System.Func<string>)(() =>
-            {
-                string shown = dialog.GetValue();
-                dialog.Controls.OfType<TextBox>().Single().Text = address;
-                dialog.DialogResult = DialogResult.OK;
-                return shown;
-            }));
         }
     }
 }

@@ -47,10 +47,18 @@ namespace UpgraderPlus.Tests
 
                 string message = h.Answer("Software version request failed.", DialogResult.OK);
                 Assert.Contains("(IP address: 127.0.0.1)", message);
-                h.WaitFor(() => h.Platform.GetUIState().Status == "Connection timeout. " && h.Ui(() => h.Menu("Reset Terminal").Enabled),
+                // A refused connection test can end before "Software version request failed." is set,
+                // which then stays the status: the log tells that the test ran.
+                h.WaitFor(() => ReadLog(h).Contains("HandleCommunicationError() for TEST") && h.Ui(() => h.Menu("Reset Terminal").Enabled),
                     10, "the connection test");
                 Assert.False(h.Platform.GetUIState().Connected);
                 Assert.Equal("UNKNOWN", h.Shown("Software", BoxsContent.CURRENT_VERSION));
+
+                // Once the terminal answers, the user enters its address again from the menu.
+                h.StartTerminal();
+                h.EnterAddress("127.0.0.1");
+                h.WaitForIdle();
+                Assert.Equal("1.2.3.4", h.Shown("Software", BoxsContent.CURRENT_VERSION));
             }
         }
 
