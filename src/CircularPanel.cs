@@ -27,6 +27,8 @@ namespace UpgraderPlus
 			r.Inflate(1, 1);
 			gp.AddEllipse(r);
 			this.Region = new Region(gp);
+			p.Dispose();
+			gp.Dispose();
             base.OnPaint(e);
         }
     }

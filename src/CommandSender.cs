@@ -75,7 +75,7 @@ namespace UpgraderPlus
             returnArg.errMsg = NO_ERROR;
 
             // Timer covers only the wait for the server's first response; each case stops it once
-            // GetResponse or GetRequestStream returns.
+            // GetResponse or GetRequestStream returns, and DELETE restarts it for each file.
             tmrFTPReq.Start();
             try
             {
@@ -121,7 +121,8 @@ namespace UpgraderPlus
 
                     case FTPOperations.DELETE:
                         
-                        for (int i = 0; i < args.listString.Count; i++)
+                        // Only the targets passed in: the status lines added below are not deleted.
+                        for (int i = 0, count = args.listString.Count; i < count; i++)
                         {
                             string target = args.listString[i];
                             // Names without a '/' are skipped, which drops plain names and
@@ -135,13 +136,14 @@ namespace UpgraderPlus
                                 request.KeepAlive = false;
                                 request.Credentials = new NetworkCredential(username, password);
 
+                                // Each delete gets its own FTP_TIMEOUT_INTERVAL.
+                                tmrFTPReq.Stop();
+                                tmrFTPReq.Start();
                                 FtpWebResponse tempResponse = (FtpWebResponse)request.GetResponse();
                                 returnArg.listString.Add("Delete status: " + tempResponse.StatusDescription);
                                 tempResponse.Close();
                             }
                         }
-                        // The timer runs across the whole delete loop, so several slow deletes
-                        // together can reach FTP_TIMEOUT_INTERVAL and abort the current request.
                         tmrFTPReq.Stop();
                         break;
 
@@ -185,6 +187,8 @@ namespace UpgraderPlus
             }
             catch (Exception ex)
             {
+                // A request that fails before its case stops the timer must not time out later.
+                tmrFTPReq.Stop();
                 returnArg.errMsg = ex.ToString();
             }
 
@@ -236,7 +240,7 @@ namespace UpgraderPlus
                 requset.Method = WebRequestMethods.Ftp.PrintWorkingDirectory;
                 // Any reply to PWD proves host, port and credentials work; the response itself is
                 // not used.
-                requset.GetResponse();
+                requset.GetResponse().Close();
 
                 return true;
             }

@@ -84,7 +84,10 @@ namespace UpgraderPlus
             }
             catch (Exception e)
             {
-                HandleConnectionError(e.ToString());
+                ((Socket)ar.AsyncState).Close();
+                // After a timeout the terminal has heard of this attempt already.
+                if (tmrConneTest.Enabled)
+                    HandleConnectionError(e.ToString());
             }
         }
 
@@ -99,8 +102,8 @@ namespace UpgraderPlus
         private void HandleConnectionTimeout(Object sender, EventArgs e)
         {
             tmrConneTest.Stop();
-            // Closing the socket makes the pending BeginConnect complete with an error, so
-            // ConnectCallback may also report an error after this timeout.
+            // Closing the socket makes the pending BeginConnect complete with an error, which
+            // ConnectCallback does not report, as the timer is stopped.
             Disconnect();
             terminal.HandleConnectionTimeout(CommunicationType.TEST);
         }

@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace UpgraderPlus
 {
     /// <summary>
-    /// Process-wide log to one timestamped file per run; not synchronized, yet senders call it from
-    /// worker and timer threads.
+    /// Process-wide log to one timestamped file per run; senders call it from worker and timer
+    /// threads, so each line is written under a lock.
     /// </summary>
     public static class Logging
     {
@@ -47,9 +47,9 @@ namespace UpgraderPlus
 
         public static void LogMessage(EnumLogLevel enmLevel, string msg)
         {
-            // Counter grows even for filtered messages, so after about 10000 calls of any level
-            // nothing more is logged.
-            if ((logEventCount++ > 10000) || (enmLevel > maxLevel))
+            // Only messages that pass the level count, so after about 10000 of them nothing more is
+            // logged.
+            if ((enmLevel > maxLevel) || (logEventCount++ > 10000))
                 return;
 
             LogWriteFormatted(enmLevel, msg);
@@ -62,15 +62,13 @@ namespace UpgraderPlus
 
         private static string LogfsCreateFileName()
         {
-            // "hh" is a 12-hour clock with no AM/PM, so runs twelve hours apart in the same second
-            // would share a name.
-            return DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss") + "_Upgrader.txt";
+            return DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "_Upgrader.txt";
         }
 
         public static void LogWriteHeader(string platformName)
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string time = DateTime.Now.ToString("hh-mm-ss");
+            string time = DateTime.Now.ToString("HH-mm-ss");
 
             string tmp = platformName + ". Date: " + date + " Time: " + time;
 
@@ -84,7 +82,7 @@ namespace UpgraderPlus
         public static void LogWriteFooter()
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string time = DateTime.Now.ToString("dd_hh-mm-ss");
+            string time = DateTime.Now.ToString("dd_HH-mm-ss");
 
             LogWriteLn(" ");
             LogWriteLn("**************************************************************************");
@@ -102,8 +100,11 @@ namespace UpgraderPlus
                 // BOM.
                 byte[] toFile = (new UTF8Encoding(true)).GetBytes(msg);
 
-                mylogFD.Write(toFile, 0, toFile.Length);
-                mylogFD.Flush();
+                lock (mylogFD)
+                {
+                    mylogFD.Write(toFile, 0, toFile.Length);
+                    mylogFD.Flush();
+                }
             }
             catch (Exception ex)
             {
@@ -118,7 +119,7 @@ namespace UpgraderPlus
         private static void LogWriteFormatted(EnumLogLevel enmLevel, string msg)
         {
             //not a string formatting...
-            string time = DateTime.Now.ToString("hh-mm-ss");
+            string time = DateTime.Now.ToString("HH-mm-ss");
             LogWriteLn("[" + time + ",L" + enmLevel + "] " + msg);
         }
     }

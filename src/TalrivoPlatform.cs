@@ -2043,9 +2043,9 @@ namespace UpgraderPlus
                                 + string.Format("(IP address: {0}).", strIPAddress)
                                 + Environment.NewLine +
                                 "Please check connection";
-            // The note on a non-default address is shown only when both the subnet and host octets
-            // differ from 128 and 100.
-            if (blnIsPostUpgradeVerFetch && !strTermSubnet.Equals("128") && !strTermIP.Equals("100"))
+            // The note on a non-default address is shown when the subnet or host octet differs from
+            // 128 or 100.
+            if (blnIsPostUpgradeVerFetch && (!strTermSubnet.Equals("128") || !strTermIP.Equals("100")))
             {
                 problemSummary = problemSummary
                     + Environment.NewLine + Environment.NewLine
@@ -2360,9 +2360,8 @@ namespace UpgraderPlus
             }
             else
             {
-                // When no binary is present, this branch marks PIC as upgradable.
                 LogMessage(EnumLogLevel.INFO, "PIC binary unavailable !");
-                configuration.dictionaryUpgradableComponents[PIC] = true;
+                configuration.dictionaryUpgradableComponents[PIC] = false;
             }
         }
 
@@ -2410,7 +2409,7 @@ namespace UpgraderPlus
             // Here is an example of the current version content for a NewSauce build
             // NewSauce4-Wave0_2_9_17 - Sep  5 2010 (Talrivo HSP Operational), T2225_1_8_50 v200_2_2 (STDC v2.2 - Win32)
 
-            string strSourceTrim = strSource.Substring(0, strSource.IndexOf(" ") - 1);
+            string strSourceTrim = strSource.Substring(0, strSource.IndexOf(" "));
 
             //seive through the string by reading every character in the current software version string....
             for (int i = 0; i < strSourceTrim.Length; i++) //ascii numbering 0-9 = 48-57

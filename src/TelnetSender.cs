@@ -19,11 +19,7 @@ namespace UpgraderPlus
         public const int TELNET_TIMER_INTERVAL = 60000; // 60 seconds
         private bool isWaitingForResponse;
         private System.Threading.Thread receiveThread;
-        /// <summary>
-        /// Static, so all instances share one timer; a new instance replaces it and the timers of
-        /// older instances are no longer stopped.
-        /// </summary>
-        private static System.Timers.Timer tmrTelnetConnect;
+        private System.Timers.Timer tmrTelnetConnect;
 
         public TelnetSender(string host_name, TerminalPlatform term)
         {
@@ -158,7 +154,8 @@ namespace UpgraderPlus
         {
             try
             {
-                if (this.sock != null && IsConnected())
+                // A socket whose connect is still pending is closed too, which ends the attempt.
+                if (this.sock != null)
                 {
                     isWaitingForResponse = false;
                     sock.Close();

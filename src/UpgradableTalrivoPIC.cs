@@ -316,6 +316,7 @@ namespace UpgraderPlus
                         currStateUI.SetStatus("Battery detected. PIC Upgrade blocked. ");
                         talrivo.SetMouseCursor(CursorType.CT_NORMAL);
                         tmrPicUpgrCnt.Stop();
+                        this.intPicUpgrCounter = 0;
                         // The state is reset to INIT_CONNECT so the next Telnet session starts
                         // from login.
                         talrivo.picUpgradeState = EnumPicUpgradeState.PIC_UPG_STATE_INIT_CONNECT;
@@ -557,10 +558,11 @@ namespace UpgraderPlus
             this.intPicUpgrCounter = this.intPicUpgrCounter + 1;
             // Because Interval is 20 s and the timer only counts when it is restarted, passing 10
             // means 11 firings, about 220 s of waiting across steps. The counter is reset to 0
-            // only in HandPicUpgResetDelay.
+            // when the upgrade ends: here, when the battery blocks it, and in HandPicUpgResetDelay.
             if (this.intPicUpgrCounter > 10)
             {
                 tmrPicUpgrCnt.Stop();
+                this.intPicUpgrCounter = 0;
                 talrivo.SetMouseCursor(CursorType.CT_NORMAL);
                 MessageBox.Show("PIC Upgrade failed. Click 'OK' and try again. If it fails again, contact technical support.", talrivo.GetPlatformName(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 

@@ -103,8 +103,8 @@ namespace UpgraderPlus
 		}
         
 		/// <summary>
-		/// The response timer starts only after the send succeeds. Send failures are only logged;
-		/// the terminal is not told.
+		/// The response timer starts only after the send succeeds. Send failures are logged and go
+		/// to HandleError.
 		/// </summary>
 		public override void Send(byte [] data, int dataLen)
 		{
@@ -115,6 +115,7 @@ namespace UpgraderPlus
 			catch (Exception e) {
                 tmrResponse.Stop();
                 Logging.LogMessage(EnumLogLevel.ERROR_REPORT, string.Format("Zing error sending {0}", e.ToString()));
+                HandleError(e.ToString());
             }		
 		}
 		
@@ -133,7 +134,7 @@ namespace UpgraderPlus
                     //Create a new instance of sock. Old one is possibly disposed.
                     sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     // IPAddress.Parse takes only a numeric address. If parsing fails, the error is
-                    // logged and the connect timer never starts.
+                    // logged and goes to HandleError; the connect timer never starts.
                     sock.BeginConnect(new IPEndPoint(IPAddress.Parse(hostName), this.port), new AsyncCallback(ConnectCallback), sock);
                     tmrConnect.Start(); // Start the Connection timer.
 				}
@@ -141,18 +142,20 @@ namespace UpgraderPlus
             catch (Exception ex)
             {
                 Logging.LogMessage(EnumLogLevel.ERROR_REPORT, string.Format("Zing error connecting {0}", ex.ToString()));
+                HandleError(ex.ToString());
             }
         }
 
         /// <summary>
-        /// Both timers are stopped even when the socket was not connected or closing it failed.
+        /// Both timers are stopped even when closing the socket failed. A socket whose connect is
+        /// still pending is closed too, which ends the attempt.
         /// </summary>
         public void Disconnect()
         {
             try
             {
                 Logging.LogMessage(EnumLogLevel.DETAIL, "[Call]: Zing.Disconnect()");
-                if (sock != null && IsConnected())
+                if (sock != null)
                 {
                     isWaitingForResponse = false;
 					sock.Close();
@@ -315,15 +318,15 @@ namespace UpgraderPlus
         }
 
         /// <summary>
-        /// The flag is cleared after Disconnect, so a connect callback that fails later is not also
-        /// reported as an error. The terminal hears only of the timeout.
+        /// The flag is cleared before Disconnect ends a pending attempt, so its failing connect
+        /// callback is not also reported as an error. The terminal hears only of the timeout.
         /// </summary>
         private void HandleConnectionTimeout(object sender, EventArgs e)
         {
             tmrResponse.Stop();
             tmrConnect.Stop();
-            Disconnect();
             flagHandleError = false;
+            Disconnect();
             terminal.HandleConnectionTimeout(CommunicationType.ZING);
         }
     }

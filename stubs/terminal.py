@@ -43,6 +43,7 @@ class Terminal:
         self.battery = args.battery
         self.boot_level = args.boot_level
         self.reset_seconds = args.reset_seconds
+        self.delete_seconds = args.delete_seconds
         self.pic_version = [int(n) for n in args.pic.split(".")]
         self.running = None
         self.session = None
@@ -105,7 +106,7 @@ class Terminal:
         stem = os.path.splitext(name[len(IMAGE_PREFIX):] if name.startswith(IMAGE_PREFIX) else name)[0]
         version = ".".join(re.findall(r"\d+", stem))
         built = time.strftime("%b %d %Y", time.localtime(os.path.getmtime(self.local(self.running))))
-        return "Wave%s, %s (Talrivo IP+ Operational) %s" % (version, built, level)
+        return "Wave%s - %s (Talrivo IP+ Operational), %s" % (version, built, level)
 
     def serve_zing(self, conn):
         with conn:
@@ -235,7 +236,12 @@ class Terminal:
     def serve_ftp(self):
         authorizer = DummyAuthorizer()
         authorizer.add_user(USERNAME, FTP_PASSWORD, self.flash, perm="elradfmwMT")
-        handler = type("TerminalFTPHandler", (FTPHandler,), {"authorizer": authorizer})
+
+        def erase(handler, path):  # deleting a file erases its flash blocks, which takes a moment
+            time.sleep(self.delete_seconds)
+            return FTPHandler.ftp_DELE(handler, path)
+
+        handler = type("TerminalFTPHandler", (FTPHandler,), {"authorizer": authorizer, "ftp_DELE": erase})
         server = FTPServer((self.host, 21), handler)
         server.serve_forever()
 
@@ -248,6 +254,7 @@ def main():
     parser.add_argument("--boot-level", type=int, default=2, help="boot ROM level (NewSauce<N>)")
     parser.add_argument("--pic", default="1.0.4.0", help="the PIC version at start")
     parser.add_argument("--reset-seconds", type=float, default=3)
+    parser.add_argument("--delete-seconds", type=float, default=0, help="how long an FTP delete takes")
     terminal = Terminal(parser.parse_args())
     terminal.start()
     terminal.serve_ftp()

@@ -66,6 +66,23 @@ namespace UpgraderPlus.Tests
         }
 
         [Fact]
+        public void ConfigureModemInterfaceWithANameInsteadOfAnAddressReportsTheFailedRequest()
+        {
+            using (var h = new Harness())
+            {
+                h.StartConnected();
+
+                h.EnterAddress("talrivo");
+
+                string message = h.Answer("Software version request failed.", DialogResult.OK);
+                Assert.Contains("(IP address: talrivo)", message);
+                Assert.Equal("talrivo", h.EnterAddress("127.0.0.1"));
+                h.WaitForIdle();
+                Assert.Equal("1.2.3.4", h.Shown("Software", BoxsContent.CURRENT_VERSION));
+            }
+        }
+
+        [Fact]
         public void ResetTerminalResetsThenFetchesTheVersionsAgain()
         {
             using (var h = new Harness())

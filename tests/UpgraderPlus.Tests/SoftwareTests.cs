@@ -14,11 +14,15 @@ namespace UpgraderPlus.Tests
         {
             using (var h = new Harness())
             {
-                h.StartConnected();
+                // Three old images, each taking 3 s to delete: together longer than one FTP timeout.
+                File.WriteAllText(Path.Combine(h.Flash, "tffs0", "app", "thip2_1_2_3_2.bin"), "older image");
+                File.WriteAllText(Path.Combine(h.Flash, "tffs0", "app", "thip2_1_2_3_3.bin"), "older image");
+                h.StartConnected("--delete-seconds 3");
+                h.WaitFor(() => h.Platform.GetUIState().Status == "Upgrader Initialization Successful. ", 20, "the FTP self-test");
 
                 h.Upgrade(DialogResult.Yes, "Software");
 
-                h.WaitFor(() => h.TerminalOutput.Contains("restarting"), 20, "the reset after the upload");
+                h.WaitFor(() => h.TerminalOutput.Contains("restarting"), 30, "the reset after the upload");
                 Assert.Equal(new[] { "thip2_1_2_3_5.bin" }, Names(Path.Combine(h.Flash, "tffs0", "app")));
                 Assert.Equal("/tffs0/app/thip2_1_2_3_5.bin", h.ReadFlash("tffs0/exec.txt"));
                 Assert.Equal(new[] { "thip2_1_2_3_4.bin" }, Names(Path.Combine(h.AppData, "Backup")));
@@ -75,6 +79,26 @@ namespace UpgraderPlus.Tests
                 Assert.Equal("/tffs0/app/thip2_1_2_3_3.bin", h.ReadFlash("tffs0/exec.txt"));
                 h.WaitFor(() => h.Shown("Software", BoxsContent.CURRENT_VERSION) == "1.2.3.3", 45, "the restored version");
                 Assert.False(h.Platform.blnIsRestoreInProgress);
+            }
+        }
+
+        [Fact]
+        public void RestoreWhenTheTerminalIsGoneReportsOnlyTheFailedUpload()
+        {
+            using (var h = new Harness())
+            {
+                h.StartConnected();
+                h.WaitFor(() => h.Platform.GetUIState().Status == "Upgrader Initialization Successful. ", 10, "the FTP self-test");
+                File.WriteAllText(Path.Combine(h.AppData, "Backup", "thip2_1_2_3_3.bin"), "backed-up release");
+                h.StopTerminal();
+
+                h.Click(h.Button("Restore").PerformClick);
+                h.Answer("Do you want to proceed Restoring the Release: 1.2.3.3", DialogResult.Yes);
+
+                // The upload fails at once; once the FTP timeout has passed, it must not also time out.
+                h.WaitFor(() => h.ReadLog().Contains("HandleFTPConnectionError()"), 5, "the failed upload", false);
+                System.Threading.Thread.Sleep(FtpSender.FTP_TIMEOUT_INTERVAL + 1000);
+                Assert.DoesNotContain("HandleConnectionTimeout() for FTP", h.ReadLog());
             }
         }
 

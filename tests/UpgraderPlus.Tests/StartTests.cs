@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -30,7 +29,7 @@ namespace UpgraderPlus.Tests
                 Assert.False(File.Exists(Path.Combine(h.Flash, "tffs0", "upg_test.txt")));
                 Assert.True(Directory.Exists(Path.Combine(h.AppData, "Backup")));
 
-                string log = ReadLog(h);
+                string log = h.ReadLog();
                 Assert.Contains("ZING Request :\tVERSION_CMD", log);
                 Assert.Contains("ZING Request :\tWLAN_VERSION_REQ", log);
                 Assert.Contains("ZING Response:\t\t\tPIC_REL_INFO_CNF", log);
@@ -49,7 +48,7 @@ namespace UpgraderPlus.Tests
                 Assert.Contains("(IP address: 127.0.0.1)", message);
                 // A refused connection test can end before "Software version request failed." is set,
                 // which then stays the status: the log tells that the test ran.
-                h.WaitFor(() => ReadLog(h).Contains("HandleCommunicationError() for TEST") && h.Ui(() => h.Menu("Reset Terminal").Enabled),
+                h.WaitFor(() => h.ReadLog().Contains("HandleCommunicationError() for TEST") && h.Ui(() => h.Menu("Reset Terminal").Enabled),
                     10, "the connection test");
                 Assert.False(h.Platform.GetUIState().Connected);
                 Assert.Equal("UNKNOWN", h.Shown("Software", BoxsContent.CURRENT_VERSION));
@@ -83,19 +82,6 @@ namespace UpgraderPlus.Tests
             finally
             {
                 File.Move(aside, picFile);
-            }
-        }
-
-        private static string ReadLog(Harness h)
-        {
-            // The run keeps its log open with no sharing, which Mono enforces within the process.
-            var cat = new ProcessStartInfo("cat", "\"" + Directory.GetFiles(Path.Combine(h.AppData, "logs")).Single() + "\"")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true
-            };
-            using (Process process = Process.Start(cat))
-            {
-                return process.StandardOutput.ReadToEnd();
             }
         }
     }
