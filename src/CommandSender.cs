@@ -233,14 +233,14 @@ namespace UpgraderPlus
             {
                 Logging.LogMessage(EnumLogLevel.DETAIL, "[Call]: FtpConnectionSetup");
 
-                FtpWebRequest requset;
-                requset = (FtpWebRequest)WebRequest.Create(String.Format("ftp://{0}/", this.hostName));
-                requset.Credentials = new NetworkCredential(this.username, this.password);
-                requset.KeepAlive = false;
-                requset.Method = WebRequestMethods.Ftp.PrintWorkingDirectory;
+                FtpWebRequest ftpRequest;
+                ftpRequest = (FtpWebRequest)WebRequest.Create(String.Format("ftp://{0}/", this.hostName));
+                ftpRequest.Credentials = new NetworkCredential(this.username, this.password);
+                ftpRequest.KeepAlive = false;
+                ftpRequest.Method = WebRequestMethods.Ftp.PrintWorkingDirectory;
                 // Any reply to PWD proves host, port and credentials work; the response itself is
                 // not used.
-                requset.GetResponse().Close();
+                ftpRequest.GetResponse().Close();
 
                 return true;
             }

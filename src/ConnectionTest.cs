@@ -13,7 +13,7 @@ namespace UpgraderPlus
     {
         const int PORT_NUMBER = 1827;
         const int CONNECTION_TIMEOUT = 3000;
-        public System.Timers.Timer tmrConneTest;
+        public System.Timers.Timer tmrConnectionTest;
 
         public ConnectionTest(string host, TerminalPlatform term)
         {
@@ -23,10 +23,10 @@ namespace UpgraderPlus
 
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-            tmrConneTest = new System.Timers.Timer();
-            tmrConneTest.AutoReset = false;
-            tmrConneTest.Interval = CONNECTION_TIMEOUT;
-            tmrConneTest.Elapsed += new System.Timers.ElapsedEventHandler(HandleConnectionTimeout);
+            tmrConnectionTest = new System.Timers.Timer();
+            tmrConnectionTest.AutoReset = false;
+            tmrConnectionTest.Interval = CONNECTION_TIMEOUT;
+            tmrConnectionTest.Elapsed += new System.Timers.ElapsedEventHandler(HandleConnectionTimeout);
         }
 
         public override void Send(byte[] data, int data_len)
@@ -52,7 +52,7 @@ namespace UpgraderPlus
                     this.sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     // Timer starts before BeginConnect so a connect that never completes still
                     // ends in HandleConnectionTimeout.
-                    this.tmrConneTest.Start();
+                    this.tmrConnectionTest.Start();
                     // IPAddress.Parse throws for host names, so hostName must be a literal IPv4
                     // address.
                     this.sock.BeginConnect(new IPEndPoint(IPAddress.Parse(this.hostName), this.port), new AsyncCallback(this.ConnectCallback), this.sock);
@@ -60,7 +60,7 @@ namespace UpgraderPlus
             }
             catch (System.Exception exception)
             {
-                this.tmrConneTest.Stop();
+                this.tmrConnectionTest.Stop();
                 this.HandleConnectionError(exception.ToString());
             }
         }
@@ -70,7 +70,7 @@ namespace UpgraderPlus
         /// </summary>
         public void Disconnect()
         {
-            tmrConneTest.Stop();
+            tmrConnectionTest.Stop();
             sock.Close();
         }
 
@@ -79,14 +79,14 @@ namespace UpgraderPlus
             try
             {
                 ((Socket)ar.AsyncState).EndConnect(ar);
-                tmrConneTest.Stop();
+                tmrConnectionTest.Stop();
                 this.HandleConnectionEstablished();
             }
             catch (Exception e)
             {
                 ((Socket)ar.AsyncState).Close();
                 // After a timeout the terminal has heard of this attempt already.
-                if (tmrConneTest.Enabled)
+                if (tmrConnectionTest.Enabled)
                     HandleConnectionError(e.ToString());
             }
         }
@@ -94,14 +94,14 @@ namespace UpgraderPlus
         private void HandleConnectionError(string msg)
         {
             CommunicationObject arg = new CommunicationObject();
-            tmrConneTest.Stop();
+            tmrConnectionTest.Stop();
             arg.errMsg = msg;
             terminal.HandleCommunicationError(arg, CommunicationType.TEST);
         }
 
         private void HandleConnectionTimeout(Object sender, EventArgs e)
         {
-            tmrConneTest.Stop();
+            tmrConnectionTest.Stop();
             // Closing the socket makes the pending BeginConnect complete with an error, which
             // ConnectCallback does not report, as the timer is stopped.
             Disconnect();
@@ -110,7 +110,7 @@ namespace UpgraderPlus
 
         private void HandleConnectionEstablished()
         {
-            tmrConneTest.Stop();
+            tmrConnectionTest.Stop();
 
             //Close connection since it will be reused
             //Considering slow cellular connection

@@ -11,7 +11,7 @@ namespace UpgraderPlus
     /// </summary>
     public static class Logging
     {
-        private static FileStream mylogFD;
+        private static FileStream logFD;
 
         private static int logEventCount;
         private static EnumLogLevel maxLevel;
@@ -23,23 +23,23 @@ namespace UpgraderPlus
 
             // Path is joined with no separator, so strLocalAppDataLocation must already end with a
             // backslash.
-            string tmp = strLocalAppDataLocation + "logs";
+            string logDirectory = strLocalAppDataLocation + "logs";
 
             maxLevel = maxLogLevel;
 
-            Directory.CreateDirectory(tmp);
+            Directory.CreateDirectory(logDirectory);
 
-            if (tmp[tmp.Length - 1] != '\\')
-                tmp = tmp + "\\";
+            if (logDirectory[logDirectory.Length - 1] != '\\')
+                logDirectory = logDirectory + "\\";
 
-            string tmp1 = tmp + LogfsCreateFileName();
+            string logFilePath = logDirectory + LogCreateFileName();
             // FileShare.None keeps the file locked for the whole run; a second instance started in
             // the same second cannot open it.
-            mylogFD = File.Open(tmp1, FileMode.Append, FileAccess.Write, FileShare.None);
+            logFD = File.Open(logFilePath, FileMode.Append, FileAccess.Write, FileShare.None);
 
             // File.Open has just created the file, so this always holds and the header is always
             // written.
-            if (File.Exists(tmp1))
+            if (File.Exists(logFilePath))
             {
                 LogWriteHeader(title);
             }
@@ -57,10 +57,10 @@ namespace UpgraderPlus
 
         public static void LogCloseFile()
         {
-            mylogFD.Close();
+            logFD.Close();
         }
 
-        private static string LogfsCreateFileName()
+        private static string LogCreateFileName()
         {
             return DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "_Upgrader.txt";
         }
@@ -100,10 +100,10 @@ namespace UpgraderPlus
                 // BOM.
                 byte[] toFile = (new UTF8Encoding(true)).GetBytes(msg);
 
-                lock (mylogFD)
+                lock (logFD)
                 {
-                    mylogFD.Write(toFile, 0, toFile.Length);
-                    mylogFD.Flush();
+                    logFD.Write(toFile, 0, toFile.Length);
+                    logFD.Flush();
                 }
             }
             catch (Exception ex)

@@ -730,11 +730,11 @@ namespace UpgraderPlus
                     {
                         imagePointerFileName = "exec.txt";
                         imageDirectoryName = "app";
-                        int indexnm = releaseInfo.IndexOf("NewSauce");
+                        int indexNewSauce = releaseInfo.IndexOf("NewSauce");
                         // Reads the single digit right after "NewSauce" as the terminal's boot
                         // level (for example "NewSauce4-..." gives 4). A non-digit there gives -1,
                         // and a string ending at "NewSauce" throws.
-                        intUtBootRomLevel = (int)Char.GetNumericValue(releaseInfo[indexnm + 8]);
+                        intUtBootRomLevel = (int)Char.GetNumericValue(releaseInfo[indexNewSauce + 8]);
                         LogMessage(EnumLogLevel.INFO, "BootROM is NEW style (using exec.txt and /app directory) BootRomLevel = " + intUtBootRomLevel);
                     }
                     else
@@ -1862,7 +1862,7 @@ namespace UpgraderPlus
                 // when the SW Upgrade sequence fails on an outage.
                 sckTest.UpdateHost(strIPAddress);
                 sckTest.Connect();
-                LogMessage(EnumLogLevel.DETAIL, "tmrConneTest.Enabled = true");
+                LogMessage(EnumLogLevel.DETAIL, "tmrConnectionTest.Enabled = true");
 
                 if (enmZINGCommand == ZINGCommands.GPS_BYPASS_MODE_CMD)
                 {
@@ -2063,7 +2063,7 @@ namespace UpgraderPlus
                         MessageBoxIcon.Hand);
 
             sckTest.Connect();
-            LogMessage(EnumLogLevel.DETAIL, "tmrConneTest.Enabled = true");
+            LogMessage(EnumLogLevel.DETAIL, "tmrConnectionTest.Enabled = true");
             currStateUI.SetStatus("Software version request failed.");
 
             currStateUI.EnableReset();
@@ -2463,9 +2463,9 @@ namespace UpgraderPlus
                 {
                     File.WriteAllText(strLocalQualifiedFileName, "Test Data. Test Data. Test Data. Test Data.");
                 }
-                catch (Exception doh)
+                catch (Exception ex)
                 {
-                    LogMessage(EnumLogLevel.ERROR_REPORT, string.Format("Cannot write locally. Error message : {0}", doh.ToString()));
+                    LogMessage(EnumLogLevel.ERROR_REPORT, string.Format("Cannot write locally. Error message : {0}", ex.ToString()));
                     return;
                 }
 

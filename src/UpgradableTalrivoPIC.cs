@@ -46,7 +46,7 @@ namespace UpgraderPlus
             this.tmrPicUpgResetDelay = new System.Timers.Timer();
             this.tmrPicUpgResetDelay.Interval = 25000;
             this.tmrPicUpgResetDelay.AutoReset = false;
-            this.tmrPicUpgResetDelay.Elapsed += new System.Timers.ElapsedEventHandler(this.HandPicUpgResetDelay);
+            this.tmrPicUpgResetDelay.Elapsed += new System.Timers.ElapsedEventHandler(this.HandlePicUpgResetDelay);
 
             this.tmrPicUpgrCnt = new System.Timers.Timer();
             this.tmrPicUpgrCnt.Interval = 20000;
@@ -65,7 +65,7 @@ namespace UpgraderPlus
             talrivo.LogMessage(EnumLogLevel.VERBOSE, ">> PIC.UpgradePrep()");
             // A false result means the release series differ and factory mode is off. The upgrade
             // stops here and the state is left unchanged.
-            if (Util_DetectPICReleaseSeriesConflict(newVersion) == false)
+            if (Util_PICReleaseSeriesPermitsUpgrade(newVersion) == false)
             {
                 currStateUI.SetStatus("PIC Release Series conflict detected. PIC Upgrade not possible. ");
 
@@ -558,7 +558,7 @@ namespace UpgraderPlus
             this.intPicUpgrCounter = this.intPicUpgrCounter + 1;
             // Because Interval is 20 s and the timer only counts when it is restarted, passing 10
             // means 11 firings, about 220 s of waiting across steps. The counter is reset to 0
-            // when the upgrade ends: here, when the battery blocks it, and in HandPicUpgResetDelay.
+            // when the upgrade ends: here, when the battery blocks it, and in HandlePicUpgResetDelay.
             if (this.intPicUpgrCounter > 10)
             {
                 tmrPicUpgrCnt.Stop();
@@ -584,9 +584,9 @@ namespace UpgraderPlus
         }
 
 
-        private void HandPicUpgResetDelay(System.Object sender, System.EventArgs e)
+        private void HandlePicUpgResetDelay(System.Object sender, System.EventArgs e)
         {
-            talrivo.LogMessage(EnumLogLevel.VERBOSE, ">> HandPicUpgResetDelay()");
+            talrivo.LogMessage(EnumLogLevel.VERBOSE, ">> HandlePicUpgResetDelay()");
             tmrPicUpgResetDelay.Stop();
 
             // UpgradeComplete runs only when the user confirms with OK. Cancel only stops the
@@ -672,12 +672,12 @@ namespace UpgraderPlus
 
 
         /// <summary>
-        /// Despite the name, this returns true when the upgrade may go ahead: either the release
-        /// prefixes match or factory mode is on. It returns false when the upgrade is blocked.
+        /// Returns true when the upgrade may go ahead: either the release prefixes match or factory
+        /// mode is on. It returns false when the upgrade is blocked.
         /// </summary>
-        private bool Util_DetectPICReleaseSeriesConflict(string strNewVersion)
+        private bool Util_PICReleaseSeriesPermitsUpgrade(string strNewVersion)
         {
-            talrivo.LogMessage(EnumLogLevel.VERBOSE, ">> Util_DetectPICReleaseSeriesConflict()");
+            talrivo.LogMessage(EnumLogLevel.VERBOSE, ">> Util_PICReleaseSeriesPermitsUpgrade()");
             bool retVal = false;
 
             string strCurrVersion = currStateUI.GetBoxContents(BoxNumber.BOX2, BoxsContent.CURRENT_VERSION);

@@ -66,29 +66,29 @@ namespace UpgraderPlus
         	{
         		try 
         		{
-        			byte [] cntBuffer = new byte[255]; // byte buffer to store received data.
-        			int cntLen = sock.Receive(cntBuffer); // read and store the length of data received.
+        			byte [] buffer = new byte[255]; // byte buffer to store received data.
+        			int received = sock.Receive(buffer); // read and store the length of data received.
         			
         			// A zero-length read means the peer closed. Throwing sends it down the same
         			// path as a socket error.
-        			if (cntLen <= 0)
+        			if (received <= 0)
         				throw new SocketException();
         			
         			// The timer is stopped before dispatch, so a slow handler cannot also trigger
         			// a response timeout.
         			tmrResponse.Stop(); // Stop the response timer as soon as response is received.
         			
-        			CommunicationObject cntData = new CommunicationObject();
+        			CommunicationObject arg = new CommunicationObject();
 
                     // This trims the fixed buffer to the bytes actually received.
-                    byte[] cntBuff = new byte[cntLen];
+                    byte[] frame = new byte[received];
 
-        			Array.Copy(cntBuffer,0,cntBuff,0,cntLen);
-        			List<byte> receivedFrame = new List<byte>(cntBuff);
+        			Array.Copy(buffer,0,frame,0,received);
+        			List<byte> receivedFrame = new List<byte>(frame);
         		
-        			cntData.data = new List<byte>(receivedFrame);
+        			arg.data = new List<byte>(receivedFrame);
 					
-					terminal.HandleDataArrival(cntData, CommunicationType.ZING);
+					terminal.HandleDataArrival(arg, CommunicationType.ZING);
 					
 					isWaitingForResponse = false;
 				}
@@ -296,15 +296,15 @@ namespace UpgraderPlus
 		/// </summary>
 		public void HandleError(string msg)
         {
-			CommunicationObject cntObjArgs = new CommunicationObject();
+			CommunicationObject arg = new CommunicationObject();
             tmrConnect.Stop();
             isWaitingForResponse = false;
 
             Logging.LogMessage(EnumLogLevel.INFO, string.Format("[Call]: sckZING_Error().  {0}", msg));
             if (flagHandleError)
             {
-                cntObjArgs.errMsg = msg;
-        		terminal.HandleCommunicationError(cntObjArgs, CommunicationType.ZING);
+                arg.errMsg = msg;
+        		terminal.HandleCommunicationError(arg, CommunicationType.ZING);
 			}
 		}
 		
