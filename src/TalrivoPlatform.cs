@@ -216,20 +216,15 @@ namespace UpgraderPlus
             //=== Setup configuration for this platform ===//
 
             // UI Configuration
-            string title = TERMINAL_TITLE;
-            string platformName = TERMINAL_PLATFORM_NAME;
-            string build_date = TERMINAL_BUILD_DATE;
-            string defaultIP = TERMINAL_DEFAULT_IP;
-            string logoPath = strHomeDirectory + "\\" + TERMINAL_LOGO_NAME;
-            List<String> Item_list = new List<string>();
-            Item_list.Add(SOFTWARE);
-            Item_list.Add(PIC);
-            configuration = new UIConfiguration(title,
-                                                 platformName,
-                                                 build_date,
-                                                 defaultIP,
-                                                 logoPath,
-                                                 Item_list);
+            List<String> items = new List<string>();
+            items.Add(SOFTWARE);
+            items.Add(PIC);
+            configuration = new UIConfiguration(TERMINAL_TITLE,
+                                                 TERMINAL_PLATFORM_NAME,
+                                                 TERMINAL_BUILD_DATE,
+                                                 TERMINAL_DEFAULT_IP,
+                                                 strHomeDirectory + "\\" + TERMINAL_LOGO_NAME,
+                                                 items);
 
             // Terminal Communication Configuration
             this.platformName = configuration.platformName;
@@ -237,7 +232,7 @@ namespace UpgraderPlus
             // Initialize Fields specific to this terminal
             strIPAddress = configuration.defaultIP;
             // The UI state holds one box set per upgradable item, here software and PIC.
-            currStateUI = new StateUI(Item_list.Count);
+            currStateUI = new StateUI(items.Count);
             currStateUI.SetIPAddress(strIPAddress);
 
             //------------------------------
@@ -1458,8 +1453,7 @@ namespace UpgraderPlus
 
             // The "0_0_0_0" sentinel makes UpgradePrep request the version again before any
             // upgrade that follows a reset.
-            string currentVersionString = "0_0_0_0";
-            software.SetCurrVersion(currentVersionString);
+            software.SetCurrVersion("0_0_0_0");
             currStateUI.SetBoxContent(BoxNumber.BOX1, BoxsContent.CURRENT_VERSION, UNKNOWN);
 
             //Init PIC Upgrader fields
@@ -1603,10 +1597,9 @@ namespace UpgraderPlus
                 co.command = FTPOperations.CLOSE.ToString();
                 ftp.BeginExecute(co);
 
-                MessageBoxButtons myButtons = MessageBoxButtons.OK;
                 MessageBox.Show(CHECK_CONNECTION_AND_RESET,
                     platformName,
-                    myButtons, MessageBoxIcon.Stop);
+                    MessageBoxButtons.OK, MessageBoxIcon.Stop);
 
                 Utility.ExitApplication();
             }

@@ -190,8 +190,7 @@ namespace UpgraderPlus
         {
             // Only the first string of obj.listString is examined. Text that arrives in later
             // entries of the same object is never matched.
-            string talrivo_recv = null;
-            talrivo_recv = obj.listString[0];
+            string talrivo_recv = obj.listString[0];
             talrivo.LogMessage(EnumLogLevel.DETAIL, "__________________________________________");
             talrivo.LogMessage(EnumLogLevel.DETAIL, "processTelnetData()");
             talrivo.SetMouseCursor(CursorType.CT_BUSY);

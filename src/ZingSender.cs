@@ -84,9 +84,7 @@ namespace UpgraderPlus
                     byte[] frame = new byte[received];
 
         			Array.Copy(buffer,0,frame,0,received);
-        			List<byte> receivedFrame = new List<byte>(frame);
-        		
-        			arg.data = new List<byte>(receivedFrame);
+        			arg.data = new List<byte>(frame);
 					
 					terminal.HandleDataArrival(arg, CommunicationType.ZING);
 					
@@ -219,8 +217,7 @@ namespace UpgraderPlus
         {
             Logging.LogMessage(EnumLogLevel.DETAIL, "[Call]: SendZINGCommandAndParamLong()");
             Logging.LogMessage(EnumLogLevel.INFO, "ZING Request :\t" + Utility.ZingInfo(cmd) + ", param=" + param);
-            long bufferLen = 8;
-            byte[] buffer = new byte[bufferLen];
+            byte[] buffer = new byte[8];
             byte flag = 0;
             long temp = param;
             
@@ -253,9 +250,8 @@ namespace UpgraderPlus
         {
             Logging.LogMessage(EnumLogLevel.DETAIL, "[Call]: SendZINGCommandAndParamByte()");
             Logging.LogMessage(EnumLogLevel.INFO, "ZING Request :\t" + Utility.ZingInfo(cmd) + ", param=" + param);
-            int paramInt = (int)param;
-            long bufferLen = 5;
-            byte[] buffer = new byte[bufferLen];
+            int paramInt = param;
+            byte[] buffer = new byte[5];
             
             if ((paramInt & 0xFFFFFF00) != 0)
             {
@@ -280,8 +276,7 @@ namespace UpgraderPlus
         {
             Logging.LogMessage(EnumLogLevel.DETAIL, "[Call]: SendZINGCommand()");
             Logging.LogMessage(EnumLogLevel.INFO, "ZING Request :\t" + Utility.ZingInfo(cmd));
-            long bufferLen = 4;
-            byte[] buffer = new byte[bufferLen];
+            byte[] buffer = new byte[4];
 
             buffer[0] = 0x00; // HI Header
             buffer[1] = 0x00; // LO Header
