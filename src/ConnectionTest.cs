@@ -11,7 +11,7 @@ namespace UpgraderPlus
     /// </summary>
     public class ConnectionTest : CommandSender
     {
-        const int PORT_NUMBER = 1827;
+        const int PORT_NUMBER = ZingSender.ZING_PORT_NUMBER;
         const int CONNECTION_TIMEOUT = 3000;
         public System.Timers.Timer tmrConnectionTest;
 

@@ -978,10 +978,12 @@ namespace UpgraderPlus
                     long wlanXferStatus = Utility.Convert4BytesToLong(receivedData, 8);
 
 
-                    // Status 5 or 6 is treated as busy and polled again every 10 s, for up to 30
-                    // polls (about 5 minutes). After that the status falls through to the final
-                    // branch, and the controls are enabled anyway.
-                    if ((wlanXferStatus == 5 || wlanXferStatus == 6) && (wlanStatusPollCount < 30))
+                    // NOT_CHECKED or UPDATE_IN_PROGRESS is treated as busy and polled again every
+                    // 10 s, for up to 30 polls (about 5 minutes). After that the status falls
+                    // through to the final branch, and the controls are enabled anyway.
+                    if ((wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_NOT_CHECKED ||
+                         wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_UPDATE_IN_PROGRESS) &&
+                        (wlanStatusPollCount < 30))
                     {
                         LogMessage(EnumLogLevel.INFO, "WLAN busy Status: " + wlanXferStatus);
                         tmrWlanStatusPoll.Start();
@@ -990,14 +992,17 @@ namespace UpgraderPlus
                         break;
                     }
 
-                    if (wlanXferStatus == 1 || wlanXferStatus == 2 || wlanXferStatus == 3)
+                    if (wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_UPDATE_FAILED ||
+                        wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_WLAN_FW_INCORRECT ||
+                        wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_READ_FAIL_CMD)
                     {
                         LogMessage(EnumLogLevel.ERROR_REPORT, "WLAN Upgrade Error Status : " + wlanXferStatus);
                         EnableUserControls();
                         break;
                     }
 
-                    if (wlanXferStatus == 0 || wlanXferStatus == 4)
+                    if (wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_READ_SUCCESS ||
+                        wlanXferStatus == (long)EnumWlanVersionReadStatus.DIAG_WLAN_VERSION_READ_FAIL_MODULE_OFF)
                     {
                         LogMessage(EnumLogLevel.INFO, "WLAN Upgrade Success Status : " + wlanXferStatus);
                         EnableUserControls();
@@ -2038,7 +2043,7 @@ namespace UpgraderPlus
                                 "Please check connection";
             // The note on a non-default address is shown when the subnet or host octet differs from
             // 128 or 100.
-            if (blnIsPostUpgradeVerFetch && (!strTermSubnet.Equals("128") || !strTermIP.Equals("100")))
+            if (blnIsPostUpgradeVerFetch && (!strTermSubnet.Equals(DEFAULT_OCTET_3) || !strTermIP.Equals(DEFAULT_OCTET_4)))
             {
                 problemSummary = problemSummary
                     + Environment.NewLine + Environment.NewLine
@@ -2405,10 +2410,10 @@ namespace UpgraderPlus
             string strSourceTrim = strSource.Substring(0, strSource.IndexOf(" "));
 
             //seive through the string by reading every character in the current software version string....
-            for (int i = 0; i < strSourceTrim.Length; i++) //ascii numbering 0-9 = 48-57
+            for (int i = 0; i < strSourceTrim.Length; i++)
             {
-                int per = ((int)strSourceTrim[i]); //check each iteration if the character is a number or a decimal (46)
-                if (((per >= 48) & (per <= 57)) | (per == 46)) //only numbers are extracted this way
+                char character = strSourceTrim[i]; //check each iteration if the character is a number or a decimal point
+                if (((character >= '0') & (character <= '9')) | (character == '.')) //only numbers are extracted this way
                 {
                     mCurrentRelease += (strSourceTrim[i].ToString());  //add each number to the variable mCurrentRelease
                 }

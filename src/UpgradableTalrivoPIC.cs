@@ -37,8 +37,8 @@ namespace UpgraderPlus
         {
             currStateUI = platform.GetUIState();
             talrivo = platform;
-            newVersion = "UNKNOWN";
-            currVersion = "UNKNOWN";
+            newVersion = TalrivoPlatform.UNKNOWN;
+            currVersion = TalrivoPlatform.UNKNOWN;
             zing = platform.sckzing;
             ftp = platform.ftp;
             telnet = platform.telnet;
@@ -98,7 +98,7 @@ namespace UpgraderPlus
                 tmp.arg2 = talrivo.strPicFile[0]; // Local File
                 // The image always goes to the same path on the terminal's flash, /tffs0/pic.s19,
                 // replacing any earlier file there.
-                tmp.arg1 = "/tffs0/pic.s19"; // Remote File
+                tmp.arg1 = TalrivoPlatform.TARGET_PIC_BIN; // Remote File
                 talrivo.UI_UpdateUIUpgProgressState(EnumUpgradeProgressState.UPG_PROGRESS_PIC_FW);
                 currStateUI.SetStatus("PIC:Uploading software! Wait... ");
            
@@ -205,17 +205,18 @@ namespace UpgraderPlus
             {
                 case EnumPicUpgradeState.PIC_UPG_STATE_PREP_INIT_CONNECT:
                     talrivo.LogMessage(EnumLogLevel.INFO, " ----------- STATE: PIC_UPG_STATE_PREP_INIT_CONNECT");
-                    if (talrivo_recv.Contains("Username:"))
+                    if (talrivo_recv.Contains(TalrivoPlatform.USERNAME_PROMPT))
                     {
-                        strSendData = "dslp\r\n";
+                        strSendData = TalrivoPlatform.USERNAME + "\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, Utility.DataOut(strSendData, strSendData.Length));
                         telnet.Send(strSendData);
                         talrivo.picUpgradeState = EnumPicUpgradeState.PIC_UPG_STATE_PREP_UNAME_SENT;
                         talrivo.LogMessage(EnumLogLevel.DETAIL, "picUpgradeState = " + Utility.Util_PicUpgStateString(talrivo.picUpgradeState));
                     }
-                    else if (talrivo_recv.Contains("[BSP 2C]") || talrivo_recv.Contains("[BSP 2A]") && talrivo_recv.Contains("Username:"))
+                    else if (talrivo_recv.Contains(TalrivoPlatform.VXWORKS_BSP2C) || talrivo_recv.Contains(TalrivoPlatform.VXWORKS_BSP2A)
+                        && talrivo_recv.Contains(TalrivoPlatform.BSP_USERNAME_PROMPT))
                     {
-                        strSendData = "dslp\r\n";
+                        strSendData = TalrivoPlatform.USERNAME + "\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, Utility.DataOut(strSendData, strSendData.Length));
                         telnet.Send(strSendData);
                         talrivo.picUpgradeState = EnumPicUpgradeState.PIC_UPG_STATE_PREP_UNAME_SENT;
@@ -237,7 +238,7 @@ namespace UpgraderPlus
                     break;
                 case EnumPicUpgradeState.PIC_UPG_STATE_PREP_UNAME_SENT:
                     talrivo.LogMessage(EnumLogLevel.INFO, " ----------- STATE: PIC_UPG_STATE_PREP_UNAME_SENT");
-                    if (talrivo_recv.Contains("Password:"))
+                    if (talrivo_recv.Contains(TalrivoPlatform.PASSWORD_PROMPT))
                     {
                         strSendData = "TELNET_PASSWORD_PLACEHOLDER\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, "Sending Password.."); //Don't display password
@@ -405,17 +406,18 @@ namespace UpgraderPlus
 
                 case EnumPicUpgradeState.PIC_UPG_STATE_INIT_CONNECT:
                     talrivo.LogMessage(EnumLogLevel.INFO, " ----------- STATE: PIC_UPG_STATE_INIT_CONNECT");
-                    if (talrivo_recv.Contains("Username:"))
+                    if (talrivo_recv.Contains(TalrivoPlatform.USERNAME_PROMPT))
                     {
-                        strSendData = "dslp\r\n";
+                        strSendData = TalrivoPlatform.USERNAME + "\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, Utility.DataOut(strSendData, strSendData.Length));
                         telnet.Send(strSendData);
                         talrivo.picUpgradeState = EnumPicUpgradeState.PIC_UPG_STATE_UNAME_SENT;
                         talrivo.LogMessage(EnumLogLevel.DETAIL, "picUpgradeState = " + Utility.Util_PicUpgStateString(talrivo.picUpgradeState));
                     }
-                    else if (talrivo_recv.Contains("[BSP 2C]") || talrivo_recv.Contains("[BSP 2A]") && talrivo_recv.Contains("Username:"))
+                    else if (talrivo_recv.Contains(TalrivoPlatform.VXWORKS_BSP2C) || talrivo_recv.Contains(TalrivoPlatform.VXWORKS_BSP2A)
+                        && talrivo_recv.Contains(TalrivoPlatform.BSP_USERNAME_PROMPT))
                     {
-                        strSendData = "dslp\r\n";
+                        strSendData = TalrivoPlatform.USERNAME + "\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, Utility.DataOut(strSendData, strSendData.Length));
                         telnet.Send(strSendData);
                         talrivo.picUpgradeState = EnumPicUpgradeState.PIC_UPG_STATE_UNAME_SENT;
@@ -437,7 +439,7 @@ namespace UpgraderPlus
                     break;
                 case EnumPicUpgradeState.PIC_UPG_STATE_UNAME_SENT:
                     talrivo.LogMessage(EnumLogLevel.INFO, " ----------- STATE: PIC_UPG_STATE_UNAME_SENT");
-                    if (talrivo_recv.Contains("Password:"))
+                    if (talrivo_recv.Contains(TalrivoPlatform.PASSWORD_PROMPT))
                     {
                         strSendData = "TELNET_PASSWORD_PLACEHOLDER\r\n";
                         talrivo.LogMessage(EnumLogLevel.DETAIL, "Sending Password.."); //Don't display password

@@ -31,8 +31,8 @@ namespace UpgraderPlus
         {
             currStateUI = platform.GetUIState();
             talrivo = platform;
-            newVersion = "UNKNOWN";
-            currVersion = "UNKNOWN";
+            newVersion = TalrivoPlatform.UNKNOWN;
+            currVersion = TalrivoPlatform.UNKNOWN;
             zing = platform.sckzing;
             ftp = platform.ftp;
         }
