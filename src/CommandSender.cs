@@ -67,7 +67,7 @@ namespace UpgraderPlus
             // the try, so such a call never reaches HandleDataSent.
             var command = (FTPOperations)(Enum.Parse(typeof(FTPOperations), args.command));
             string uri = string.Empty;
-            string source = string.Empty, destination = string.Empty;
+            string remotePath = string.Empty, localPath = string.Empty;
             StreamReader responseReader;
             // Same instance as args, so replies go into the caller's object; LIST and DELETE
             // append to the listString the caller passed in.
@@ -148,17 +148,16 @@ namespace UpgraderPlus
                         break;
 
                     case FTPOperations.PUT:
-                        source = args.arg1;
-                        destination = args.arg2;
+                        remotePath = args.arg1;
+                        localPath = args.arg2;
 
-                        // For PUT, arg1 is the remote path and arg2 the local file, the reverse of
-                        // the local names used here.
-                        uri = BuildURI(source);
+                        // For PUT, arg1 is the remote path and arg2 the local file.
+                        uri = BuildURI(remotePath);
                         request = (FtpWebRequest)WebRequest.Create(uri);
                         request.Method = WebRequestMethods.Ftp.UploadFile;
                         request.Credentials = new NetworkCredential(username, password);
                         request.KeepAlive = false;
-                        FileStream fs = File.OpenRead(destination);
+                        FileStream fs = File.OpenRead(localPath);
                         Stream ftpStream = request.GetRequestStream();
                         tmrFTPReq.Stop();
                         byte[] buffer = new byte[5120];

@@ -1611,7 +1611,6 @@ namespace UpgraderPlus
             else if (message.Contains("Unable to connect to the remote server"))
             {
                 SetMouseCursor(CursorType.CT_NORMAL);
-                // (No comment on this line.)
                 currStateUI.SetStatus("");
                 MessageBox.Show(CHECK_CONNECTION_MSG,
                                 platformName,
@@ -2275,7 +2274,7 @@ namespace UpgraderPlus
             currStateUI.SetBoxContent(BoxNumber.BOX2, BoxsContent.CURRENT_VERSION, UNKNOWN);
         }
 
-        private void UI_DisableAntennaFunctionlity()
+        private void UI_DisableAntennaFunctionality()
         {
             configuration.dictionaryUpgradableComponents[ADU] = false;
         }

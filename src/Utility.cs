@@ -210,9 +210,9 @@ namespace UpgraderPlus
             return "INVALID";
         }
 
-        public static string Util_PicUpgStateString(EnumPicUpgradeState str)
+        public static string Util_PicUpgStateString(EnumPicUpgradeState st)
         {
-            switch (str)
+            switch (st)
             {
                 case EnumPicUpgradeState.PIC_UPG_STATE_PREP_INIT_CONNECT:
                     return "PIC_UPG_STATE_PREP_INIT_CONNECT";
