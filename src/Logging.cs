@@ -70,11 +70,11 @@ namespace UpgraderPlus
             string date = DateTime.Now.ToString("yyyy-MM-dd");
             string time = DateTime.Now.ToString("HH-mm-ss");
 
-            string tmp = platformName + ". Date: " + date + " Time: " + time;
+            string header = platformName + ". Date: " + date + " Time: " + time;
 
             LogWriteLn(" ");
             LogWriteLn("**************************************************************************");
-            LogWriteLn(tmp);
+            LogWriteLn(header);
             LogWriteLn("**************************************************************************");
             LogWriteLn(" ");
         }

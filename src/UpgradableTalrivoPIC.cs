@@ -93,19 +93,19 @@ namespace UpgraderPlus
                 talrivo.enmFTPCommand = FTPCommands.UPGRADE_PIC_SA_CMD;
                 talrivo.LogMessage(EnumLogLevel.DETAIL, "FTP state : UPGRADE_PIC_SA_CMD");
 
-                CommunicationObject tmp = new CommunicationObject();
-                tmp.command = FTPOperations.PUT.ToString();
-                tmp.arg2 = talrivo.strPicFile[0]; // Local File
+                CommunicationObject args = new CommunicationObject();
+                args.command = FTPOperations.PUT.ToString();
+                args.arg2 = talrivo.strPicFile[0]; // Local File
                 // The image always goes to the same path on the terminal's flash, /tffs0/pic.s19,
                 // replacing any earlier file there.
-                tmp.arg1 = TalrivoPlatform.TARGET_PIC_BIN; // Remote File
+                args.arg1 = TalrivoPlatform.TARGET_PIC_BIN; // Remote File
                 talrivo.UI_UpdateUIUpgProgressState(EnumUpgradeProgressState.UPG_PROGRESS_PIC_FW);
                 currStateUI.SetStatus("PIC:Uploading software! Wait... ");
            
                 // The upload runs asynchronously. Its completion comes back through
                 // HandleFTPExecutionCompleted, which uses enmFTPCommand to know which step has
                 // finished.
-                ftp.BeginExecute(tmp);
+                ftp.BeginExecute(args);
             }
             else
             {

@@ -234,15 +234,15 @@ namespace UpgraderPlus
 
         private void BeginFtp(FTPOperations operation, string remote, string local, List<string> targets)
         {
-            CommunicationObject tmp = new CommunicationObject();
-            tmp.command = operation.ToString();
-            tmp.arg1 = remote;
-            tmp.arg2 = local;
+            CommunicationObject args = new CommunicationObject();
+            args.command = operation.ToString();
+            args.arg1 = remote;
+            args.arg2 = local;
             if (targets != null)
             {
-                tmp.listString = targets;
+                args.listString = targets;
             }
-            ftp.BeginExecute(tmp);
+            ftp.BeginExecute(args);
         }
 
         private void SendZingCommand(ZINGCommands command)
