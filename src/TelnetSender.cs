@@ -133,14 +133,15 @@ namespace UpgraderPlus
                 {
                     this.sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     tmrTelnetConnect.Stop();
-                    sock.BeginConnect(new IPEndPoint(IPAddress.Parse(hostName), port), new AsyncCallback(ConnectCallback), sock);
-                    // The timer is started after BeginConnect; a synchronous failure skips it and
-                    // is only logged.
+                    // The timer is started before BeginConnect, so a connect that completes at once
+                    // still stops it; a synchronous failure stops it and is only logged.
                     tmrTelnetConnect.Start();
+                    sock.BeginConnect(new IPEndPoint(IPAddress.Parse(hostName), port), new AsyncCallback(ConnectCallback), sock);
                 }
             }
             catch (System.Exception e)
             {
+                tmrTelnetConnect.Stop();
                 Logging.LogMessage(EnumLogLevel.ERROR_REPORT,
                     string.Format("Telnet error connecting : {0}", e.ToString()));
             }

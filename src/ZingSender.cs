@@ -101,14 +101,14 @@ namespace UpgraderPlus
 		}
         
 		/// <summary>
-		/// The response timer starts only after the send succeeds. Send failures are logged and go
-		/// to HandleError.
+		/// The response timer starts before the send, so a reply that comes at once still stops it.
+		/// Send failures stop it, are logged and go to HandleError.
 		/// </summary>
 		public override void Send(byte [] data, int dataLen)
 		{
 			try {
-                sock.Send(data, 0, dataLen, SocketFlags.None);
                 tmrResponse.Start(); // Start the response timer.
+                sock.Send(data, 0, dataLen, SocketFlags.None);
             }
 			catch (Exception e) {
                 tmrResponse.Stop();
@@ -131,10 +131,11 @@ namespace UpgraderPlus
                     flagHandleError = true;
                     //Create a new instance of sock. Old one is possibly disposed.
                     sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    // IPAddress.Parse takes only a numeric address. If parsing fails, the error is
-                    // logged and goes to HandleError; the connect timer never starts.
-                    sock.BeginConnect(new IPEndPoint(IPAddress.Parse(hostName), this.port), new AsyncCallback(ConnectCallback), sock);
+                    // The connect timer starts before BeginConnect, so a connect that completes at
+                    // once still stops it. IPAddress.Parse takes only a numeric address. If parsing
+                    // fails, the error is logged and goes to HandleError, which stops the timer.
                     tmrConnect.Start(); // Start the Connection timer.
+                    sock.BeginConnect(new IPEndPoint(IPAddress.Parse(hostName), this.port), new AsyncCallback(ConnectCallback), sock);
 				}
             }
             catch (Exception ex)
