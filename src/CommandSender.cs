@@ -310,13 +310,13 @@ namespace UpgraderPlus
                         String.Format("Deleting {0}", target));
 
                 string targetURI = this.BuildURI(target);
-                this.request = (FtpWebRequest)WebRequest.Create(targetURI);
+                FtpWebRequest deleteRequest = (FtpWebRequest)WebRequest.Create(targetURI);
 
-                this.request.Method = WebRequestMethods.Ftp.DeleteFile;
+                deleteRequest.Method = WebRequestMethods.Ftp.DeleteFile;
 
-                this.request.KeepAlive = false;
-                this.request.Credentials = new NetworkCredential(this.username, this.password);
-                ((FtpWebResponse)this.request.GetResponse()).Close();
+                deleteRequest.KeepAlive = false;
+                deleteRequest.Credentials = new NetworkCredential(this.username, this.password);
+                ((FtpWebResponse)deleteRequest.GetResponse()).Close();
             }
             catch (Exception ex)
             {
