@@ -115,6 +115,10 @@ class Terminal:
                 return
             command = struct.unpack(">H", request[2:4])[0]
             print("ZING command 0x%04X" % command, flush=True)
+            # A device takes a moment to answer or to restart. Under Mono, a reply or a restart that
+            # ends the connection while the program's connect callback still runs leaves its socket
+            # reporting "connected" after it is closed, and the program's next connect is then skipped.
+            time.sleep(0.1)
             if command == RESET_CMD:
                 self.restart()
                 return
@@ -126,10 +130,6 @@ class Terminal:
             elif command == WLAN_VERSION_REQ:
                 data = struct.pack(">i", 0)
             reply = struct.pack(">II", command + 0x1000, 0) + data
-            # A device takes a moment to answer. Under Mono, a reply that comes back while the
-            # program's connect callback still runs leaves its socket reporting "connected" after
-            # it is closed, and the program's next connect is then skipped.
-            time.sleep(0.1)
             conn.sendall(reply[:255])
             conn.settimeout(10)
             try:
